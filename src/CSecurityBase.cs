@@ -76,11 +76,7 @@ namespace nsoftware.Sys.Internal.Private {
 		[DllImport(SCHANNEL_DLL, EntryPoint = "AcceptSecurityContext")]
 		private static extern unsafe int AcceptSecurityContext9X(SecHandle credentialHandle, SecHandle context, SecBufferDesc* inputBuffer, uint dwSSPIFlags, uint endianness, SecHandle newContext, SecBufferDesc* outputBuffer, ref uint attributes, ref ulong timestamp);
 		
-		/// <summary>
-		/// The NT variant of AcceptSecurityContext binds to SCHANNEL_DLL, while the other NT
-		/// imports bind to SECURITY_DLL.
-		/// </summary>
-		[DllImport(SCHANNEL_DLL, EntryPoint = "AcceptSecurityContext")]
+		[DllImport(SECURITY_DLL, EntryPoint = "AcceptSecurityContext")]
 		private static extern unsafe int AcceptSecurityContextNT(SecHandle credentialHandle, SecHandle context, SecBufferDesc* inputBuffer, uint dwSSPIFlags, uint endianness, SecHandle newContext, SecBufferDesc* outputBuffer, ref uint attributes, ref ulong timestamp);
 		
 		/// <summary>

@@ -375,10 +375,8 @@ namespace nsoftware.Sys.Internal.Private {
 
 		public string szEntry
 		{	
-			// Unlike the other entry-name accessors, the length passed here includes TERM, so the
-			// whole slot is readable and writable.
-			get { return ReadCString(RASAUTODIALENTRY.posEntry, RAS_MaxEntryName + TERM); }
-			set	{ this.WriteCString(RASAUTODIALENTRY.posEntry, value, RAS_MaxEntryName + TERM); }
+			get { return ReadCString(RASAUTODIALENTRY.posEntry, RAS_MaxEntryName); }
+			set	{ this.WriteCString(RASAUTODIALENTRY.posEntry, value, RAS_MaxEntryName); }
 		}		
 		#endregion
 		#region Constructors
