@@ -288,18 +288,19 @@ namespace nsoftware.Sys.Internal.Private {
 					// local time, e.g. 3600 gives one hour from the call.
 					LeaseExpires = DateTime.Now.AddSeconds(unicastInfo.LeaseLifetime).ToString();
 
+					// The mask comes from the length of the first IPv4 prefix that holds the
+					// address.
 					IP_ADAPTER_PREFIX pref = adapterInfo.FirstPrefix;
-					while (pref != null)
+					while (pref != null && SubnetMask.Length == 0)
 					{
-						if (pref.Address.ToString().Equals(IpAddress))
+						if (pref.Address != null && pref.Address.AddressFamily == AddressFamily.InterNetwork)
 						{
 							try
 							{
 								int subnetMask = 0;
-								// The mask is built from a fixed length of 24, not from
-								// pref.PrefixLength, so a match always yields 255.255.255.0.
-								CIPHlpAPI.ConvertLengthToIpv4Mask((uint)24, ref subnetMask);
-								SubnetMask = (new IPAddress(subnetMask)).ToString();
+								CIPHlpAPI.ConvertLengthToIpv4Mask((uint)pref.PrefixLength, ref subnetMask);
+								if (((int)unicastInfo.Address.Address & subnetMask) == ((int)pref.Address.Address & subnetMask))
+									SubnetMask = (new IPAddress((uint)subnetMask)).ToString();
 							} 
 							catch (Exception) {}
 						}
