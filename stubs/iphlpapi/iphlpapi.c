@@ -231,10 +231,17 @@ static ADDRESS_ENTRY *add_entry(arena *a, ADDRESS_ENTRY **list, const struct soc
 	return entry;
 }
 
+/* The address bytes of a sockaddr of the given Linux family, and their count. */
+static uint8_t *address_bytes(int family, void *sockaddr, int *count)
+{
+	*count = family == AF_INET6 ? 16 : 4;
+	return family == AF_INET6 ? ((struct sockaddr_in6 *)sockaddr)->sin6_addr.s6_addr : (uint8_t *)&((struct sockaddr_in *)sockaddr)->sin_addr;
+}
+
 static int prefix_length(const struct sockaddr *mask)
 {
-	const uint8_t *bytes = mask->sa_family == AF_INET6 ? ((struct sockaddr_in6 *)mask)->sin6_addr.s6_addr : (uint8_t *)&((struct sockaddr_in *)mask)->sin_addr;
-	int n = mask->sa_family == AF_INET6 ? 16 : 4, length = 0;
+	int n, length = 0;
+	const uint8_t *bytes = address_bytes(mask->sa_family, (void *)mask, &n);
 
 	for (int i = 0; i < n; i++)
 		length += __builtin_popcount(bytes[i]);
@@ -460,9 +467,10 @@ static void adapter_addresses(arena *a, iface *i, struct ifaddrs *all, void *con
 		if (q->flags & GAA_FLAG_INCLUDE_PREFIX) {
 			/* The on-link subnet prefix: the address with its host bits cleared. */
 			ADDRESS_ENTRY *p = add_entry(a, &ad->FirstPrefix, e->ifa_addr);
-			uint8_t *bytes = family == AF_INET6 ? ((struct sockaddr_in6 *)p->Address.lpSockaddr)->sin6_addr.s6_addr : (uint8_t *)&((struct sockaddr_in *)p->Address.lpSockaddr)->sin_addr;
-			const uint8_t *mask = family == AF_INET6 ? ((struct sockaddr_in6 *)e->ifa_netmask)->sin6_addr.s6_addr : (uint8_t *)&((struct sockaddr_in *)e->ifa_netmask)->sin_addr;
-			for (int k = 0; k < (family == AF_INET6 ? 16 : 4); k++)
+			int n;
+			uint8_t *bytes = address_bytes(family, p->Address.lpSockaddr, &n);
+			const uint8_t *mask = address_bytes(family, e->ifa_netmask, &n);
+			for (int k = 0; k < n; k++)
 				bytes[k] &= mask[k];
 			p->PrefixLength = u->OnLinkPrefixLength;
 		}
