@@ -59,7 +59,7 @@ namespace nsoftware.Sys.Internal.Private {
 			credentials = new SecHandle();
 			
 			if (securityContext != null)
-				CSecurityBase.FreeCredentialsHandle(securityContext);
+				CSecurityBase.DeleteSecurityContext(securityContext);
 			
 			securityContext = new SecHandle();
 		}
@@ -71,7 +71,7 @@ namespace nsoftware.Sys.Internal.Private {
 				credentials = null;
 			}
 			if (securityContext != null) {
-				CSecurityBase.FreeCredentialsHandle(securityContext);
+				CSecurityBase.DeleteSecurityContext(securityContext);
 				securityContext = null;
 			}
 			// The flag is cleared before the pins are freed, so FreeHandles run again later does

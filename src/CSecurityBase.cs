@@ -70,6 +70,15 @@ namespace nsoftware.Sys.Internal.Private {
 		[DllImport(SECURITY_DLL, EntryPoint = "FreeCredentialsHandle")]
 		private static extern int FreeCredentialsHandleNT(SecHandle handle);
 		
+		[DllImport(CE_SECUR32_DLL, EntryPoint = "DeleteSecurityContext")]
+		private static extern int DeleteSecurityContextCE(SecHandle context);
+		
+		[DllImport(SCHANNEL_DLL, EntryPoint = "DeleteSecurityContext")]
+		private static extern int DeleteSecurityContext9X(SecHandle context);
+		
+		[DllImport(SECURITY_DLL, EntryPoint = "DeleteSecurityContext")]
+		private static extern int DeleteSecurityContextNT(SecHandle context);
+		
 		[DllImport(CE_SECUR32_DLL, EntryPoint = "AcceptSecurityContext")]
 		private static extern unsafe int AcceptSecurityContextCE(SecHandle credentialHandle, SecHandle context, SecBufferDesc* inputBuffer, uint dwSSPIFlags, uint endianness, SecHandle newContext, SecBufferDesc* outputBuffer, ref uint attributes, ref ulong timestamp);
 		
@@ -130,6 +139,18 @@ namespace nsoftware.Sys.Internal.Private {
 					return CSecurityBase.FreeCredentialsHandle9X(handle);
 				default:
 					return CSecurityBase.FreeCredentialsHandleNT(handle);
+			}
+		}
+		
+		internal static int DeleteSecurityContext(SecHandle context)
+		{
+			switch(Environment.OSVersion.Platform) {
+				case PlatformID.WinCE:
+					return CSecurityBase.DeleteSecurityContextCE(context);
+				case PlatformID.Win32Windows:
+					return CSecurityBase.DeleteSecurityContext9X(context);
+				default:
+					return CSecurityBase.DeleteSecurityContextNT(context);
 			}
 		}
 		

@@ -505,11 +505,10 @@ namespace nsoftware.Sys.Internal.Private {
 		#region Class Variables
 		public static int posSize = 0;
 		/// <summary>
-		/// The handle slot starts IntPtr.Size bytes in, but only 4 bytes are reserved for it before
-		/// the entry name.
+		/// The handle slot starts IntPtr.Size bytes in and is IntPtr.Size bytes wide.
 		/// </summary>
 		public static int posConn = RASCONN.posSize + IntPtr.Size;
-		public static int posEntryName = RASCONN.posConn + 4;
+		public static int posEntryName = RASCONN.posConn + IntPtr.Size;
 		public static int posDeviceType = RASCONN.posEntryName + RAS_MaxEntryName + TERM;
 		public static int posDeviceName = RASCONN.posDeviceType + RAS_MaxDeviceType + TERM;
 		public static int posPhonebook = RASCONN.posDeviceName + RAS_MaxDeviceName + TERM;
@@ -532,8 +531,7 @@ namespace nsoftware.Sys.Internal.Private {
 		}
 		public IntPtr hrasConn
 		{
-			// Only the low 32 bits are read to build the handle.
-			get { return new IntPtr(ReadInt32(RASCONN.posConn)); }
+			get { return ReadIntPtr(RASCONN.posConn); }
 		}
 
 		public string szEntryName

@@ -77,6 +77,7 @@ public class NtlmTests
 	public void CredentialsAreAcquiredAgainOnlyWhenTheyChange()
 	{
 		FieldInfo credentials = typeof(CNTLMAuthManager).GetField("credentials", BindingFlags.NonPublic | BindingFlags.Instance);
+		FieldInfo context = typeof(CNTLMAuthManager).GetField("securityContext", BindingFlags.NonPublic | BindingFlags.Instance);
 		byte[] authenticate;
 		using (CNTLMAuthManager client = new CNTLMAuthManager(false)) {
 			using (CNTLMAuthManager server = new CNTLMAuthManager(true))
@@ -86,10 +87,13 @@ public class NtlmTests
 			using (CNTLMAuthManager server = new CNTLMAuthManager(true))
 				Assert.NotNull(Exchange(client, server, "alice", "old", "old", out authenticate));
 			Assert.Same(handle, credentials.GetValue(client));
+			SecHandle oldContext = (SecHandle)context.GetValue(client);
 
 			using (CNTLMAuthManager server = new CNTLMAuthManager(true))
 				Assert.Null(Exchange(client, server, "alice", "new", "old", out authenticate));
 			Assert.NotSame(handle, credentials.GetValue(client));
+			// The old context was deleted, which clears its handle.
+			Assert.Equal(IntPtr.Zero, oldContext.dwLower);
 		}
 	}
 

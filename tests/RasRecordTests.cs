@@ -50,4 +50,17 @@ public class RasRecordTests
 			Assert.Equal(7, entry.dwFlags);
 		}
 	}
+
+	[Fact]
+	public void ConnectionHandleIsPointerWideAndTheEntryNameFollowsIt()
+	{
+		using (RASCONN conn = new RASCONN()) {
+			IntPtr handle = new IntPtr(IntPtr.Size == 8 ? 0x123456789ABCL : 0x12345678);
+			Marshal.WriteIntPtr((IntPtr)conn, RASCONN.posConn, handle);
+			conn.szEntryName = "office";
+
+			Assert.Equal(handle, conn.hrasConn);
+			Assert.Equal("office", conn.szEntryName);
+		}
+	}
 }

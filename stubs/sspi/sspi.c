@@ -107,14 +107,24 @@ EXPORT int AcquireCredentialsHandle(const char *principal, const char *package, 
 	return SEC_E_OK;
 }
 
-/* Frees a credentials or a context handle, and clears it. */
-EXPORT int FreeCredentialsHandle(SecHandle *handle)
+/* Frees the handle if it carries the tag, and clears it. */
+static int free_handle(SecHandle *handle, uintptr_t tag)
 {
-	if (!lookup(handle, CREDENTIALS_TAG) && !lookup(handle, CONTEXT_TAG))
+	if (!lookup(handle, tag))
 		return SEC_E_INVALID_HANDLE;
 	free((void *)handle->dwLower);
 	handle->dwLower = handle->dwUpper = 0;
 	return SEC_E_OK;
+}
+
+EXPORT int FreeCredentialsHandle(SecHandle *handle)
+{
+	return free_handle(handle, CREDENTIALS_TAG);
+}
+
+EXPORT int DeleteSecurityContext(SecHandle *handle)
+{
+	return free_handle(handle, CONTEXT_TAG);
 }
 
 static SecBuffer *token_buffer(SecBufferDesc *desc)
