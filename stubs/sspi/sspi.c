@@ -135,6 +135,11 @@ static SecBuffer *token_buffer(SecBufferDesc *desc)
 	return NULL;
 }
 
+static uint32_t get32(const uint8_t *m)
+{
+	return m[0] | m[1] << 8 | m[2] << 16 | (uint32_t)m[3] << 24;
+}
+
 /* The type of an NTLM message in the input, or 0 when it is none. */
 static int message_type(SecBuffer *in)
 {
@@ -142,7 +147,7 @@ static int message_type(SecBuffer *in)
 
 	if (!m || in->cbBuffer < 12 || memcmp(m, "NTLMSSP", 8) != 0)
 		return 0;
-	return m[8] | m[9] << 8 | m[10] << 16 | (uint32_t)m[11] << 24;
+	return get32(m + 8);
 }
 
 static void put16(uint8_t *m, int value)
@@ -171,7 +176,7 @@ static void put_field(uint8_t *m, int at, uint32_t *end, const void *data, uint3
 static const uint8_t *get_field(SecBuffer *in, int at, uint32_t *length)
 {
 	const uint8_t *m = in->pvBuffer;
-	uint32_t offset = m[at + 4] | m[at + 5] << 8 | m[at + 6] << 16 | (uint32_t)m[at + 7] << 24;
+	uint32_t offset = get32(m + at + 4);
 
 	*length = m[at] | m[at + 1] << 8;
 	return offset <= in->cbBuffer && *length <= in->cbBuffer - offset ? m + offset : NULL;
