@@ -473,11 +473,11 @@ namespace nsoftware.Sys.Internal.Private {
 		}
 
 		public DateTime LeaseObtained {
-			get {return new DateTime(621355968000000000).AddSeconds(ReadLong(posLeaseObtained, 8));}
+			get {return DateTime.UnixEpoch.AddSeconds(ReadLong(posLeaseObtained, 8));}
 		}
 
 		public DateTime LeaseExpires {
-			get {return new DateTime(621355968000000000).AddSeconds(ReadLong(posLeaseExpires, 8));}
+			get {return DateTime.UnixEpoch.AddSeconds(ReadLong(posLeaseExpires, 8));}
 		}
 	}
 

@@ -78,28 +78,28 @@ namespace nsoftware.Sys.Internal.Private {
 		}
 		
 		public static string GetMacAddress(string ipAddress) {
-			IPHostEntry i = Dns.Resolve(ipAddress);
+			IPHostEntry hostEntry = Dns.Resolve(ipAddress);
 
-			if (i.AddressList.Length == 0) {
+			if (hostEntry.AddressList.Length == 0) {
 				throw new Exception("Cannot resolve remote host.");
 			}
 
 			// Only the first resolved address is used; the cast keeps the low 32 bits, so this is
 			// the IPv4 form.
-			int sourceIP = (int)i.AddressList[0].Address;
+			int remoteIP = (int)hostEntry.AddressList[0].Address;
 
 			int localIP = 0;
-			i = Dns.Resolve(Dns.GetHostName());
+			hostEntry = Dns.Resolve(Dns.GetHostName());
 
-			if (i.AddressList.Length == 0) {
+			if (hostEntry.AddressList.Length == 0) {
 				throw new Exception("Cannot resolve local host.");
 			}
 
 			// There is no break, so the last IPv4 address of the local host wins; localIP stays 0
 			// if none is IPv4.
-			for (int n = 0; n < i.AddressList.Length; n++) {
-				if (i.AddressList[n].AddressFamily == AddressFamily.InterNetwork) {
-					localIP = (int)i.AddressList[n].Address;
+			for (int n = 0; n < hostEntry.AddressList.Length; n++) {
+				if (hostEntry.AddressList[n].AddressFamily == AddressFamily.InterNetwork) {
+					localIP = (int)hostEntry.AddressList[n].Address;
 				}
 			}
 
@@ -107,7 +107,7 @@ namespace nsoftware.Sys.Internal.Private {
 			// The native call may change PhyAddrLen, and the bytes below are read using the
 			// returned length.
 			int PhyAddrLen = 6;
-			int rc = SendARP(sourceIP, localIP, ref pMacAddr, ref PhyAddrLen);
+			int rc = SendARP(remoteIP, localIP, ref pMacAddr, ref PhyAddrLen);
 
 			if (rc != 0) {
 				throw new CSystemException(rc);
@@ -137,12 +137,12 @@ namespace nsoftware.Sys.Internal.Private {
 			NetworkParameters np = new NetworkParameters();
 			np.hostName = info.HostName;
 			np.domainName = info.DomainName;
-			IP_ADDR_STRING temp = info.CurrentDnsServer;
+			IP_ADDR_STRING currentDnsServer = info.CurrentDnsServer;
 
 			// CurrentDnsServer gives null when there is no current server, and dnsServer then
 			// stays empty.
-			if (temp != null) {
-				np.dnsServer = temp.IpAddress.Str;
+			if (currentDnsServer != null) {
+				np.dnsServer = currentDnsServer.IpAddress.Str;
 			}
 
 			np.otherDNSServers = BuildIPAddressList(info.DnsServerList);
@@ -244,10 +244,10 @@ namespace nsoftware.Sys.Internal.Private {
 		public string PrimaryWINSServer = "";
 		public string SecondaryWINSServer = "";
 		/// <summary>
-		/// Ticks for the Unix epoch start, used as the lease time when no lease is known.
+		/// The Unix epoch start, used as the lease time when no lease is known.
 		/// </summary>
-		public string LeaseObtained = (new DateTime(621355968000000000)).ToString();
-		public string LeaseExpires = (new DateTime(621355968000000000)).ToString();
+		public string LeaseObtained = DateTime.UnixEpoch.ToString();
+		public string LeaseExpires = DateTime.UnixEpoch.ToString();
 		public int ZoneId = 0;
 
 
@@ -327,13 +327,13 @@ namespace nsoftware.Sys.Internal.Private {
 			if (adapterInfo.Dhcpv4Server != null)
 				DhcpServers = adapterInfo.Dhcpv4Server.ToString();
 
-			PIP_ADAPTER_DNS_SERVER_ADDRESS ipAddrString = adapterInfo.FirstDnsServerAddress;
-			while (ipAddrString != null)
+			PIP_ADAPTER_DNS_SERVER_ADDRESS addressEntry = adapterInfo.FirstDnsServerAddress;
+			while (addressEntry != null)
 			{
 				if (DnsServers.Length > 0)
 					DnsServers += " ";
-				DnsServers += ipAddrString.Address.ToString();
-				ipAddrString = ipAddrString.Next;
+				DnsServers += addressEntry.Address.ToString();
+				addressEntry = addressEntry.Next;
 			}
 
 			// Only the first two WINS entries are kept; any further ones are ignored.
@@ -345,13 +345,13 @@ namespace nsoftware.Sys.Internal.Private {
 					SecondaryWINSServer = adapterInfo.FirstWinsServerAddress.Next.Address.ToString();
 			}
 
-			ipAddrString = adapterInfo.FirstGatewayAddress;
-			while (ipAddrString != null)
+			addressEntry = adapterInfo.FirstGatewayAddress;
+			while (addressEntry != null)
 			{
 				if (Gateways.Length > 0)
 					Gateways += " ";
-				Gateways += ipAddrString.Address.ToString();
-				ipAddrString = ipAddrString.Next;
+				Gateways += addressEntry.Address.ToString();
+				addressEntry = addressEntry.Next;
 			}
 			// Reads element 1 of the zone index array.
 			ZoneId = adapterInfo.ZoneIndices[1];
