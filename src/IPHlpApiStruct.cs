@@ -142,8 +142,7 @@ namespace nsoftware.Sys.Internal.Private {
 		/// The first DNS server entry is embedded in place, so its whole size comes before
 		/// NodeType.
 		/// </summary>
-		public static int posNodeType = posDnsServerList + IP_ADDR_STRING.structSize;
-																	// 4
+		public static int posNodeType = posDnsServerList + IP_ADDR_STRING.structSize;	// 4
 		public static int posScopeId = posNodeType + 4;					// 256 + 4
 		public static int posEnableRouting = posScopeId + (256 + 4);		// 4
 		public static int posEnableProxy = posEnableRouting + 4;			// 4
@@ -296,10 +295,9 @@ namespace nsoftware.Sys.Internal.Private {
 				get {
 					// Index 0 is always let through, even when NumAdapters is 0.
 					if (index >= ipInterfaceInfo.NumAdapters && index > 0) throw new Exception("IP_ADAPTER_INDEX_MAP index out of range.");
-					IntPtr indexPtr = ipInterfaceInfo.ptr;
 					// Entries are laid out back to back after the count, e.g. index 2 begins at
 					// posAdapter + 2 * IP_ADAPTER_INDEX_MAP.structSize.
-					indexPtr = new IntPtr(indexPtr.ToInt64() + posAdapter + ((index) * IP_ADAPTER_INDEX_MAP.structSize));
+					IntPtr indexPtr = new IntPtr(ipInterfaceInfo.ptr.ToInt64() + posAdapter + index * IP_ADAPTER_INDEX_MAP.structSize);
 					// The entry points into the parent's buffer, so it must not be used after the
 					// parent is gone.
 					return new IP_ADAPTER_INDEX_MAP(false, indexPtr);
