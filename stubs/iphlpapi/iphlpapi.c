@@ -11,6 +11,7 @@
 #include <arpa/inet.h>
 #include <ifaddrs.h>
 #include <net/if.h>
+#include <net/if_arp.h>
 #include <netpacket/packet.h>
 #include <stddef.h>
 #include <stdint.h>
@@ -29,6 +30,9 @@
 
 #define WIN_AF_INET 2
 #define WIN_AF_INET6 23
+#define IF_TYPE_OTHER 1
+#define IF_TYPE_ETHERNET_CSMACD 6
+#define IF_TYPE_SOFTWARE_LOOPBACK 24
 #define GAA_FLAG_INCLUDE_PREFIX 0x10
 #define GAA_FLAG_INCLUDE_GATEWAYS 0x80
 
@@ -279,7 +283,7 @@ typedef struct {
 
 static void describe(iface *i, struct ifaddrs *all)
 {
-	i->type = 1;
+	i->type = IF_TYPE_OTHER;
 	for (struct ifaddrs *e = all; e; e = e->ifa_next) {
 		if (strcmp(e->ifa_name, i->name) != 0)
 			continue;
@@ -288,12 +292,12 @@ static void describe(iface *i, struct ifaddrs *all)
 			struct sockaddr_ll *ll = (struct sockaddr_ll *)e->ifa_addr;
 			i->maclen = ll->sll_halen > 8 ? 8 : ll->sll_halen;
 			memcpy(i->mac, ll->sll_addr, i->maclen);
-			if (ll->sll_hatype == 1)
-				i->type = 6;
+			if (ll->sll_hatype == ARPHRD_ETHER)
+				i->type = IF_TYPE_ETHERNET_CSMACD;
 		}
 	}
 	if (i->flags & IFF_LOOPBACK)
-		i->type = 24;
+		i->type = IF_TYPE_SOFTWARE_LOOPBACK;
 }
 
 /* Runs fn for each interface of this machine, in index order. */
@@ -544,13 +548,20 @@ EXPORT int IpRenewAddress(IP_ADAPTER_INDEX_MAP *adapter)
 	return IpReleaseAddress(adapter);
 }
 
+/* The IPv4 address looked for and the hardware address found for it. */
+typedef struct {
+	uint32_t address;
+	uint8_t mac[8];
+	unsigned maclen;
+} arp_entry;
+
 static void own_mac(arena *a, iface *i, struct ifaddrs *all, void *context)
 {
-	iface *found = context; /* its index carries the address looked for */
+	arp_entry *found = context;
 
 	for (struct ifaddrs *e = all; e; e = e->ifa_next)
 		if (strcmp(e->ifa_name, i->name) == 0 && e->ifa_addr && e->ifa_addr->sa_family == AF_INET
-			&& ((struct sockaddr_in *)e->ifa_addr)->sin_addr.s_addr == found->index) {
+			&& ((struct sockaddr_in *)e->ifa_addr)->sin_addr.s_addr == found->address) {
 			memcpy(found->mac, i->mac, i->maclen);
 			found->maclen = i->maclen;
 		}
@@ -563,7 +574,7 @@ static void own_mac(arena *a, iface *i, struct ifaddrs *all, void *context)
  */
 EXPORT int SendARP(uint32_t destination, uint32_t source, void *mac, uint32_t *length)
 {
-	iface found = { destination };
+	arp_entry found = { destination };
 	char line[512], ip[64], hw[64];
 	unsigned type, flags, b[6];
 	struct in_addr wanted = { destination };
@@ -572,7 +583,7 @@ EXPORT int SendARP(uint32_t destination, uint32_t source, void *mac, uint32_t *l
 	each_iface(own_mac, NULL, &found);
 	if (found.maclen == 0 && (f = fopen("/proc/net/arp", "r"))) {
 		while (fgets(line, sizeof line, f))
-			if (sscanf(line, "%63s %x %x %63s", ip, &type, &flags, hw) == 4 && (flags & 2) && strcmp(ip, inet_ntoa(wanted)) == 0
+			if (sscanf(line, "%63s %x %x %63s", ip, &type, &flags, hw) == 4 && (flags & ATF_COM) && strcmp(ip, inet_ntoa(wanted)) == 0
 				&& sscanf(hw, "%x:%x:%x:%x:%x:%x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) == 6) {
 				for (int k = 0; k < 6; k++)
 					found.mac[k] = b[k];
