@@ -1,4 +1,4 @@
-// One short example of the library: runs one job per command and prints what the library
+// One short example of the library: runs one library call per command and prints what it
 // returns. The stand-ins of the Windows DLLs are copied beside it by the library's build.
 using System;
 using System.Collections;
